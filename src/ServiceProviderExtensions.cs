@@ -17,6 +17,7 @@ public static class ServiceProviderExtensions
             BaseAddress = new Uri(baseUrl)
         };
         
+        builder.AddOptions();
         var clientTypes = GetClientTypes();
         
         foreach (var (interfaceType, implType) in clientTypes)
@@ -44,6 +45,7 @@ public static class ServiceProviderExtensions
             };
         }
         
+        builder.AddOptions();
         var clientTypes = GetClientTypes();
         
         foreach (var (interfaceType, implType) in clientTypes)
