@@ -1,3 +1,4 @@
+using System.Net.Http.Headers;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -83,4 +84,31 @@ public class PartnerOfferClient(IOptions<RenveRixContentApiClientConfig> options
     public Task<PartnerOfferResponse> PartnerOffersGetAsync(double id, CancellationToken cancellationToken) => GetAsync(id, cancellationToken);
     public Task<PartnerOfferResponse> PartnerOffersPutAsync(double id, PartnerOfferRequest body, CancellationToken cancellationToken) => UpdateAsync(id, body, cancellationToken);
     public Task<long> PartnerOffersDeleteAsync(double id, CancellationToken cancellationToken) => DeleteAsync(id, cancellationToken);
+}
+
+public class Upload__FileClient(IOptions<RenveRixContentApiClientConfig> options, HttpClient httpClient) : ClientBase(options, httpClient), IUpload__FileClient
+{
+    public Task<ICollection<UploadFile>> UploadAsync(string? path, string? refId, string? @ref, string? field, IEnumerable<FileParameter>? files, CancellationToken cancellationToken) =>
+        SendAsync<ICollection<UploadFile>>(HttpMethod.Post, $"upload", cancellationToken, Form(files, ("path", path), ("refId", refId), ("ref", @ref), ("field", field)));
+    public Task<ICollection<UploadFile>> IndexAsync(string id, FileInfo? fileInfo, FileParameter? files, CancellationToken cancellationToken) =>
+        SendAsync<ICollection<UploadFile>>(HttpMethod.Post, $"upload", cancellationToken,
+            Form(files == null ? null : [files], ("fileInfo", fileInfo == null ? null : JsonConvert.SerializeObject(fileInfo, Settings))), [("id", id)]);
+    public Task<ICollection<UploadFile>> FilesGetAsync(CancellationToken cancellationToken) => SendAsync<ICollection<UploadFile>>(HttpMethod.Get, $"upload/files", cancellationToken);
+    public Task<UploadFile> FilesGetAsync(string id, CancellationToken cancellationToken) => SendAsync<UploadFile>(HttpMethod.Get, $"upload/files/{id}", cancellationToken);
+    public Task<UploadFile> FilesDeleteAsync(string id, CancellationToken cancellationToken) => SendAsync<UploadFile>(HttpMethod.Delete, $"upload/files/{id}", cancellationToken);
+
+    /// <summary>multipart/form-data with the fields that are not null and each file as a part named "files".</summary>
+    private static MultipartFormDataContent Form(IEnumerable<FileParameter>? files, params (string Name, string? Value)[] fields)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (name, value) in fields)
+            if (value != null) form.Add(new StringContent(value), name);
+        foreach (var file in files ?? [])
+        {
+            var part = new StreamContent(file.Data);
+            if (file.ContentType != null) part.Headers.ContentType = MediaTypeHeaderValue.Parse(file.ContentType);
+            form.Add(part, "files", file.FileName ?? "file");
+        }
+        return form;
+    }
 }

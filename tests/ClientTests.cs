@@ -72,11 +72,34 @@ public class ClientTests
     }
 
     [Fact]
+    public async Task Upload_LinksFilesToABannerField_UpdatesListsAndDeletes()
+    {
+        var upload = await Resolve<IUpload__FileClient>();
+        var banners = await Resolve<IMainBannerClient>();
+        var title = Guid.NewGuid().ToString();
+        var id = (await banners.MainBannersPostAsync(new() { Data = new() { ["title"] = title } })).Data.Id;
+        FileParameter File(string name, int size) => new(new MemoryStream(new byte[size]), name, "text/plain");
+
+        var uploaded = (await upload.UploadAsync("/banners/", $"{id}", "api::main-banner.main-banner", "images", [File("a.txt", 10), File("b.txt", 2000)])).ToList();
+        Assert.Equal([("/uploads/banners/a.txt", 0.01), ("/uploads/banners/b.txt", 2.0)], uploaded.Select(f => (f.Url, f.Size)));
+        var changed = (await upload.IndexAsync($"{uploaded[0].Id}", new FileInfo { Caption = "Greeting" }, File("c.txt", 5))).Single();
+        Assert.Equal(("c.txt", "Greeting", "/uploads/banners/c.txt", "text/plain"), (changed.Name, changed.Caption, changed.Url, changed.Mime));
+        Assert.Equal("Greeting", (await upload.FilesGetAsync($"{changed.Id}")).Caption);
+
+        var images = (await banners.MainBannersGetAsync(populate: "images", filters: Eq("title", title))).Data.Single().Attributes["images"]!["data"]!;
+        Assert.Equal(["c.txt", "b.txt"], images.Select(f => (string?)f["attributes"]!["name"]));
+        var count = (await upload.FilesGetAsync()).Count;
+        Assert.Equal("b.txt", (await upload.FilesDeleteAsync($"{uploaded[1].Id}")).Name);
+        Assert.Equal(count - 1, (await upload.FilesGetAsync()).Count);
+    }
+
+    [Fact]
     public async Task ErrorAnswers_ThrowApiExceptionWithTheStatus()
     {
         async Task<int> Status(Func<Task> call) => (await Assert.ThrowsAsync<ApiException>(call)).StatusCode;
         var banners = await Resolve<IMainBannerClient>();
         Assert.Equal(404, await Status(() => banners.MainBannersGetAsync(987654)));
         Assert.Equal(400, await Status(() => banners.MainBannersGetAsync(filters: new JObject { ["title"] = new JObject { ["$ne"] = "A" } })));
+        Assert.Equal(404, await Status(async () => await (await Resolve<IUpload__FileClient>()).FilesGetAsync("987654")));
     }
 }

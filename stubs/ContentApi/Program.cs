@@ -14,11 +14,18 @@ public static class ContentApi
         var content = new Dictionary<string, Store> { ["main-banners"] = new(), ["partner-offers"] = new() };
         var notFound = Error(404, "Not Found");
 
-        JsonObject Entry(int id, JsonObject attributes, string[]? fields = null)
+        var files = new Store();
+        var links = new HashSet<(JsonObject, string)>(); // entry attributes that hold linked file ids
+        JsonNode? File(JsonNode? id) => files.TryGetValue((int)id!, out var file) ? new JsonObject { ["id"] = (int)id!, ["attributes"] = file.DeepClone() } : null;
+        JsonObject Entry(int id, JsonObject attributes, string[]? fields = null, string[]? populate = null)
         {
             var kept = new JsonObject();
             foreach (var (key, value) in attributes)
-                if (fields?.Contains(key) ?? true) kept[key] = value?.DeepClone();
+            {
+                var expand = links.Contains((attributes, key)) && populate?.Any(p => p is "*" || p == key) == true;
+                if (expand || (fields?.Contains(key) ?? true))
+                    kept[key] = expand ? new JsonObject { ["data"] = value is JsonArray ids ? new JsonArray(ids.Select(File).ToArray()) : File(value) } : value?.DeepClone();
+            }
             return new JsonObject { ["id"] = id, ["attributes"] = kept };
         }
         IResult One(int id, JsonObject attributes) => Results.Json(new { data = Entry(id, attributes), meta = new { } });
@@ -54,8 +61,8 @@ public static class ContentApi
                 if (withCount) pagination["pageCount"] = (list.Count + pageSize - 1) / pageSize;
             }
             if (withCount) pagination["total"] = list.Count;
-            var fields = ((string?)query["fields"])?.Split(',');
-            return Results.Json(new { data = list.Skip(skip).Take(take).Select(e => Entry(e.Key, e.Value, fields)), meta = new { pagination } });
+            string[]? fields = ((string?)query["fields"])?.Split(','), populate = ((string?)query["populate"])?.Split(',');
+            return Results.Json(new { data = list.Skip(skip).Take(take).Select(e => Entry(e.Key, e.Value, fields, populate)), meta = new { pagination } });
         });
         app.MapPost("/api/{type}", (string type, JsonObject body) =>
             !content.TryGetValue(type, out var store) ? notFound
@@ -67,6 +74,40 @@ public static class ContentApi
             content.TryGetValue(type, out var store) && store.TryGetValue(id, out var attributes) ? One(id, Merge(attributes, body["data"] as JsonObject)) : notFound);
         app.MapDelete("/api/{type}/{id:int}", (string type, int id) =>
             content.TryGetValue(type, out var store) && store.Remove(id) ? Results.Json(id) : notFound);
+
+        void Describe(JsonObject file, IFormFile upload)
+        {
+            (file["name"], file["mime"], file["size"]) = (upload.FileName, upload.ContentType, Math.Round(upload.Length / 1000.0, 2));
+            file["url"] = $"/uploads/{file["folder"]}{upload.FileName}";
+        }
+        app.MapPost("/api/upload", async (HttpRequest request) =>
+        {
+            var form = await request.ReadFormAsync();
+            if (request.Query.ContainsKey("id"))
+            {
+                if (!int.TryParse(request.Query["id"], out var id) || !files.TryGetValue(id, out var file)) return notFound;
+                if (form.Files.Count > 0) Describe(file, form.Files[0]);
+                return Results.Json(new[] { Merge(file, JsonNode.Parse((string?)form["fileInfo"] ?? "{}") as JsonObject, "name", "alternativeText", "caption") });
+            }
+            var folder = ((string?)form["path"])?.Trim('/') is { Length: > 0 } path ? path + "/" : "";
+            var ids = form.Files.Select(upload =>
+            {
+                var file = new JsonObject { ["folder"] = folder, ["alternativeText"] = null, ["caption"] = null };
+                Describe(file, upload);
+                return files.Add(file, true);
+            }).ToList();
+            // ref "api::main-banner.main-banner" names the content type "main-banners"
+            var type = ((string?)form["ref"])?.Split("::")[^1].Split('.')[0] + "s";
+            if ((string?)form["field"] is { } field && content.TryGetValue(type, out var store) && int.TryParse(form["refId"], out var refId) && store.TryGetValue(refId, out var entry))
+            {
+                entry[field] = ids.Count == 1 ? ids[0] : new JsonArray(ids.Select(i => (JsonNode)i).ToArray());
+                links.Add((entry, field));
+            }
+            return Results.Json(ids.Select(i => files[i]));
+        });
+        app.MapGet("/api/upload/files", () => Results.Json(files.Values));
+        app.MapGet("/api/upload/files/{id:int}", (int id) => files.TryGetValue(id, out var file) ? Results.Json(file) : notFound);
+        app.MapDelete("/api/upload/files/{id:int}", (int id) => files.Remove(id, out var file) ? Results.Json(file) : notFound);
         return app;
     }
 
