@@ -4,17 +4,10 @@ using Newtonsoft.Json.Linq;
 namespace Torvovex.RenveRix.Content.Client;
 
 public interface IRenveRixContentApiClient { }
-
-public class RenveRixContentApiClientOptions
-{
-    public Uri BaseAddress { get; set; } = null!;
-    public Func<IServiceProvider, HttpClient>? HttpClientFactory { get; set; }
-}
-
+public class RenveRixContentApiClientOptions { public Uri BaseAddress { get; set; } = null!; public Func<IServiceProvider, HttpClient>? HttpClientFactory { get; set; } }
 public class RenveRixContentApiClientConfig { }
 
-public class ApiException(int statusCode, string response)
-    : Exception($"The HTTP status code of the response was not expected ({statusCode}).\n{response}")
+public class ApiException(int statusCode, string response) : Exception($"HTTP {statusCode}: {response}")
 {
     public int StatusCode { get; } = statusCode;
     public string Response { get; } = response;
@@ -25,15 +18,7 @@ public class ContentEntry { public double Id { get; set; } public JObject Attrib
 public class ContentResponse { public ContentEntry Data { get; set; } = new(); }
 public class ContentListResponse { public List<ContentEntry> Data { get; set; } = new(); public ContentListMeta Meta { get; set; } = new(); }
 public class ContentListMeta { public Pagination Pagination { get; set; } = new(); }
-public class Pagination
-{
-    public int? Page { get; set; }
-    public int? PageSize { get; set; }
-    public int? PageCount { get; set; }
-    public int? Start { get; set; }
-    public int? Limit { get; set; }
-    public int? Total { get; set; }
-}
+public class Pagination { public int? Page { get; set; } public int? PageSize { get; set; } public int? PageCount { get; set; } public int? Start { get; set; } public int? Limit { get; set; } public int? Total { get; set; } }
 public class MainBannerRequest : ContentRequest { }
 public class MainBannerResponse : ContentResponse { }
 public class MainBannerListResponse : ContentListResponse { }
@@ -41,36 +26,11 @@ public class PartnerOfferRequest : ContentRequest { }
 public class PartnerOfferResponse : ContentResponse { }
 public class PartnerOfferListResponse : ContentListResponse { }
 
-public class UploadFile
-{
-    public double Id { get; set; }
-    public string? Name { get; set; }
-    public string? AlternativeText { get; set; }
-    public string? Caption { get; set; }
-    public string? Mime { get; set; }
-    public double Size { get; set; }
-    public string? Url { get; set; }
-}
-public class FileParameter(Stream data, string? fileName = null, string? contentType = null)
-{
-    public Stream Data { get; } = data;
-    public string? FileName { get; } = fileName;
-    public string? ContentType { get; } = contentType;
-}
-public class FileInfo
-{
-    public string? Name { get; set; }
-    public string? AlternativeText { get; set; }
-    public string? Caption { get; set; }
-}
+public class UploadFile : FileInfo { public double Id { get; set; } public string? Mime { get; set; } public double Size { get; set; } public string? Url { get; set; } }
+public class FileParameter(Stream data, string? fileName = null, string? contentType = null) { public Stream Data { get; } = data; public string? FileName { get; } = fileName; public string? ContentType { get; } = contentType; }
+public class FileInfo { public string? Name { get; set; } public string? AlternativeText { get; set; } public string? Caption { get; set; } }
 
-public class UsersPermissionsUser
-{
-    public double Id { get; set; }
-    public string? Username { get; set; }
-    public string? Email { get; set; }
-    public bool Confirmed { get; set; }
-}
+public class UsersPermissionsUser { public double Id { get; set; } public string? Username { get; set; } public string? Email { get; set; } public bool Confirmed { get; set; } }
 public class UsersPermissionsUserRegistration { public string? Jwt { get; set; } public UsersPermissionsUser? User { get; set; } }
 public class Response9 : UsersPermissionsUser { }
 public class Response10 : UsersPermissionsUser { }

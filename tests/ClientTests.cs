@@ -5,101 +5,109 @@ using Xunit;
 
 namespace Torvovex.RenveRix.Content.Client.Tests;
 
+// Each test starts its own stand-in, so ids count from 1.
 public class ClientTests
 {
-    private static readonly Task<string> BaseAddress = StartStandIn();
-
-    private static async Task<string> StartStandIn()
+    private static async Task<Uri> StandIn()
     {
         var app = ContentApi.Build(["--urls", "http://127.0.0.1:0"]);
         await app.StartAsync();
-        return app.Urls.First() + "/api/";
+        return new(app.Urls.First() + "/api/");
     }
 
-    private static async Task<T> Resolve<T>() where T : notnull =>
-        new ServiceCollection().AddTemplateContentApiClient(await BaseAddress).BuildServiceProvider().GetRequiredService<T>();
-
-    private static JObject Eq(string field, string value) => new() { [field] = new JObject { ["$eq"] = value } };
+    private static async Task<int> Status(Func<Task> call) => (await Assert.ThrowsAsync<ApiException>(call)).StatusCode;
 
     [Fact]
-    public async Task BaseUrlRegistration_MainBanners_ListWithEveryQueryArgument_AndCrud()
+    public async Task BaseUrl_MainBannersAndPartnerOffers_ListWithEveryArgument_Crud_Errors()
     {
-        var banners = await Resolve<IMainBannerClient>();
-        var tag = Guid.NewGuid().ToString();
-        foreach (var (title, order, locale) in new[] { ("B", 2, "en"), ("A", 10, "en"), ("C", 3, "en"), ("D", 4, "fr") })
-            await banners.MainBannersPostAsync(new() { Data = new() { ["title"] = title, ["order"] = order, ["tag"] = tag, ["locale"] = locale } });
+        var services = new ServiceCollection().AddTemplateContentApiClient($"{await StandIn()}").BuildServiceProvider();
+        var (banners, offers) = (services.GetRequiredService<IMainBannerClient>(), services.GetRequiredService<IPartnerOfferClient>());
+        foreach (var (title, kind, locale) in new[] { ("B", "sale", "en"), ("A", "sale", "en"), ("C", "sale", "en"), ("D", "news", "en"), ("E", "sale", "fr") })
+            await banners.MainBannersPostAsync(new() { Data = new() { ["title"] = title, ["kind"] = kind, ["locale"] = locale } });
 
-        var page = await banners.MainBannersGetAsync(sort: "order:desc", paginationpage: 1, paginationpageSize: 2, fields: "title,order", filters: Eq("tag", tag), locale: "en");
-        Assert.Equal(["A", "C"], page.Data.Select(e => (string?)e.Attributes["title"]));
-        Assert.Null(page.Data[0].Attributes["tag"]);
+        var page = await banners.MainBannersGetAsync("title:desc", null, 1, 2, null, null, "title", filters: JObject.Parse("{'kind':{'$eq':'sale'}}"), locale: "en");
+        Assert.Equal([("C", null), ("B", null)], page.Data.Select(e => ((string?)e.Attributes["title"], e.Attributes["kind"])));
         Assert.Equivalent(new Pagination { Page = 1, PageSize = 2, PageCount = 2, Total = 3 }, page.Meta.Pagination);
-        var offset = await banners.MainBannersGetAsync(sort: "title", paginationwithCount: false, paginationstart: 1, paginationlimit: -1, populate: "*", filters: Eq("tag", tag));
-        Assert.Equal(["B", "C"], offset.Data.Select(e => (string?)e.Attributes["title"]));
-        Assert.Equivalent(new Pagination { Start = 1, Limit = -1 }, offset.Meta.Pagination);
-        Assert.Equal("D", (string?)(await banners.MainBannersGetAsync(filters: Eq("tag", tag), locale: "fr")).Data.Single().Attributes["title"]);
+        var french = await banners.MainBannersGetAsync(null, false, null, null, 0, -1, populate: "*", locale: "fr");
+        Assert.Equivalent((new Pagination { Start = 0, Limit = -1 }, 5.0), (french.Meta.Pagination, french.Data.Single().Id));
+        await banners.MainBannersPutAsync(3, new() { Data = new() { ["title"] = "F" } });
+        Assert.Equal(["F", "sale"], (await banners.MainBannersGetAsync(3)).Data.Attributes.PropertyValues().Take(2));
+        Assert.Equal(3, await banners.MainBannersDeleteAsync(3));
+        Assert.Equal(404, await Status(() => banners.MainBannersGetAsync(3)));
+        Assert.Equal(400, await Status(() => banners.MainBannersGetAsync(filters: JObject.Parse("{'kind':{'$ne':'sale'}}"))));
 
-        var id = page.Data[0].Id;
-        await banners.MainBannersPutAsync(id, new() { Data = new() { ["title"] = "E" } });
-        var updated = (await banners.MainBannersGetAsync(id)).Data.Attributes;
-        Assert.Equal(("E", 10), ((string?)updated["title"], (int)updated["order"]!));
-        Assert.Equal((long)id, await banners.MainBannersDeleteAsync(id));
+        await offers.PartnerOffersPostAsync(new() { Data = new() { ["name"] = "Ten off" } });
+        await offers.PartnerOffersPutAsync(1, new() { Data = new() { ["percent"] = 15 } });
+        Assert.Equal(["Ten off", 15], (await offers.PartnerOffersGetAsync(1)).Data.Attributes.PropertyValues());
+        Assert.Single((await offers.PartnerOffersGetAsync(sort: "name", paginationpageSize: 1)).Data);
+        Assert.Equal(1, await offers.PartnerOffersDeleteAsync(1));
     }
 
     [Fact]
-    public async Task OptionsRegistration_PartnerOffers_Crud()
+    public async Task FactoryAndOptions_Upload_LinkUpdateListGetDelete_Errors()
     {
-        var address = new Uri(await BaseAddress);
-        foreach (var options in new RenveRixContentApiClientOptions[] { new() { BaseAddress = address }, new() { BaseAddress = address, HttpClientFactory = _ => new HttpClient() } })
-        {
-            var offers = new ServiceCollection().AddTemplateContentApiClient(options).BuildServiceProvider().GetRequiredService<IPartnerOfferClient>();
-            var id = (await offers.PartnerOffersPostAsync(new() { Data = new() { ["name"] = "Ten off", ["percent"] = 10 } })).Data.Id;
-            await offers.PartnerOffersPutAsync(id, new() { Data = new() { ["percent"] = 15 } });
-            var offer = (await offers.PartnerOffersGetAsync(id)).Data.Attributes;
-            Assert.Equal(("Ten off", 15), ((string?)offer["name"], (int)offer["percent"]!));
-            Assert.Contains((await offers.PartnerOffersGetAsync(sort: "id:desc")).Data, e => e.Id == id);
-            Assert.Equal((long)id, await offers.PartnerOffersDeleteAsync(id));
-            Assert.Equal(404, (await Assert.ThrowsAsync<ApiException>(() => offers.PartnerOffersGetAsync(id))).StatusCode);
-        }
-    }
-
-    [Fact]
-    public async Task Factory_GetsAWorkingClient()
-    {
-        var factory = new ServiceProviderExtensions.TemplateContentClientFactory(new HttpClient { BaseAddress = new(await BaseAddress) }, Options.Create(new RenveRixContentApiClientConfig()));
-        var banners = factory.GetClient<IMainBannerClient>();
-        var id = (await banners.MainBannersPostAsync(new() { Data = new() { ["title"] = "From factory" } })).Data.Id;
-        Assert.Equal("From factory", (string?)(await banners.MainBannersGetAsync(id)).Data.Attributes["title"]);
-    }
-
-    [Fact]
-    public async Task Upload_LinksFilesToABannerField_UpdatesListsAndDeletes()
-    {
-        var upload = await Resolve<IUpload__FileClient>();
-        var banners = await Resolve<IMainBannerClient>();
-        var title = Guid.NewGuid().ToString();
-        var id = (await banners.MainBannersPostAsync(new() { Data = new() { ["title"] = title } })).Data.Id;
+        var address = await StandIn();
+        var banners = new ServiceProviderExtensions.TemplateContentClientFactory(new() { BaseAddress = address }, Options.Create(new RenveRixContentApiClientConfig())).GetClient<IMainBannerClient>();
+        var upload = new ServiceCollection().AddTemplateContentApiClient(new RenveRixContentApiClientOptions { BaseAddress = address }).BuildServiceProvider().GetRequiredService<IUpload__FileClient>();
+        await banners.MainBannersPostAsync(new());
         FileParameter File(string name, int size) => new(new MemoryStream(new byte[size]), name, "text/plain");
 
-        var uploaded = (await upload.UploadAsync("/banners/", $"{id}", "api::main-banner.main-banner", "images", [File("a.txt", 10), File("b.txt", 2000)])).ToList();
-        Assert.Equal([("/uploads/banners/a.txt", 0.01), ("/uploads/banners/b.txt", 2.0)], uploaded.Select(f => (f.Url, f.Size)));
-        var changed = (await upload.IndexAsync($"{uploaded[0].Id}", new FileInfo { Caption = "Greeting" }, File("c.txt", 5))).Single();
-        Assert.Equal(("c.txt", "Greeting", "/uploads/banners/c.txt", "text/plain"), (changed.Name, changed.Caption, changed.Url, changed.Mime));
-        Assert.Equal("Greeting", (await upload.FilesGetAsync($"{changed.Id}")).Caption);
-
-        var images = (await banners.MainBannersGetAsync(populate: "images", filters: Eq("title", title))).Data.Single().Attributes["images"]!["data"]!;
+        var files = await upload.UploadAsync("/banners/", "1", "api::main-banner.main-banner", "images", [File("a.txt", 10), File("b.txt", 2000)]);
+        Assert.Equal([("/uploads/banners/a.txt", 0.01), ("/uploads/banners/b.txt", 2.0)], files.Select(f => (f.Url, f.Size)));
+        await upload.IndexAsync("1", new FileInfo { Caption = "Hi" }, File("c.txt", 5));
+        var changed = await upload.FilesGetAsync("1");
+        Assert.Equal(("Hi", "/uploads/banners/c.txt", "text/plain"), (changed.Caption, changed.Url, changed.Mime));
+        var images = (await banners.MainBannersGetAsync(populate: "images")).Data[0].Attributes["images"]!["data"]!;
         Assert.Equal(["c.txt", "b.txt"], images.Select(f => (string?)f["attributes"]!["name"]));
-        var count = (await upload.FilesGetAsync()).Count;
-        Assert.Equal("b.txt", (await upload.FilesDeleteAsync($"{uploaded[1].Id}")).Name);
-        Assert.Equal(count - 1, (await upload.FilesGetAsync()).Count);
+        await upload.FilesDeleteAsync("2");
+        Assert.Equal("c.txt", (await upload.FilesGetAsync()).Single().Name);
+        Assert.Equal(404, await Status(() => upload.FilesGetAsync("2")));
     }
 
     [Fact]
-    public async Task ErrorAnswers_ThrowApiExceptionWithTheStatus()
+    public async Task UsersRolesAndPermissions_Errors()
     {
-        async Task<int> Status(Func<Task> call) => (await Assert.ThrowsAsync<ApiException>(call)).StatusCode;
-        var banners = await Resolve<IMainBannerClient>();
-        Assert.Equal(404, await Status(() => banners.MainBannersGetAsync(987654)));
-        Assert.Equal(400, await Status(() => banners.MainBannersGetAsync(filters: new JObject { ["title"] = new JObject { ["$ne"] = "A" } })));
-        Assert.Equal(404, await Status(async () => await (await Resolve<IUpload__FileClient>()).FilesGetAsync("987654")));
+        var client = new ServiceCollection().AddTemplateContentApiClient($"{await StandIn()}").BuildServiceProvider().GetRequiredService<IUsersPermissions_Users_and_RolesClient>();
+        Assert.NotNull((await client.PermissionsAsync()).Permissions["api::main-banner"]?["controllers"]?["main-banner"]?["find"]);
+        await client.RolesPostAsync(new { name = "Editor", description = "Edits" });
+        Assert.Equal("Editor", (await client.RolesGetAsync()).Roles[2]["name"]);
+        await client.RolesPutAsync("3", new { name = "Renamed" });
+        Assert.Equal("Renamed", (await client.RolesGetAsync("3")).Role["name"]);
+        await client.RolesDeleteAsync("3");
+        Assert.Equal(2, (await client.RolesGetAsync()).Roles.Count);
+
+        var ann = await client.UsersPostAsync(new() { Username = "ann", Email = "ann@x.org", Password = "secret" });
+        var bob = await client.UsersPostAsync(new() { Username = "bob", Email = "bob@x.org", Password = "secret" });
+        Assert.Equivalent(new[] { ann, bob }, await client.UsersGetAsync());
+        await client.UsersPutAsync("2", new() { Email = "robert@x.org" });
+        Assert.Equal("robert@x.org", (await client.UsersGetAsync("2")).Email);
+        Assert.Equal(400, await Status(() => client.UsersPostAsync(new() { Username = "other", Email = "ann@x.org", Password = "secret" })));
+        await client.UsersDeleteAsync("1");
+        Assert.Equal(1, await client.CountAsync());
+        Assert.Equal(404, await Status(() => client.UsersGetAsync("1")));
+    }
+
+    [Fact]
+    public async Task OptionsWithFactory_SignIn_RegisterLogInChangeForgetResetConfirmConnect_Errors()
+    {
+        var http = new HttpClient();
+        var services = new ServiceCollection().AddTemplateContentApiClient(new RenveRixContentApiClientOptions { BaseAddress = await StandIn(), HttpClientFactory = _ => http }).BuildServiceProvider();
+        var (auth, users) = (services.GetRequiredService<IUsersPermissions__AuthClient>(), services.GetRequiredService<IUsersPermissions_Users_and_RolesClient>());
+        const string email = "sam@x.org";
+
+        await auth.RegisterAsync(new() { Username = "sam", Email = email, Password = "one" });
+        Assert.Equal(401, await Status(() => users.MeAsync()));
+        http.DefaultRequestHeaders.Authorization = new("Bearer", (await auth.LocalAsync(new() { Identifier = "sam", Password = "one" })).Jwt);
+        Assert.Equal(email, (await users.MeAsync()).Email);
+        await auth.ChangePasswordAsync(new() { CurrentPassword = "one", Password = "two", PasswordConfirmation = "two" });
+        Assert.Equal(400, await Status(() => auth.LocalAsync(new() { Identifier = email, Password = "one" })));
+        await auth.ForgotPasswordAsync(new() { Email = email });
+        Assert.Equal(400, await Status(() => auth.ResetPasswordAsync(new() { Code = "wrong", Password = "three", PasswordConfirmation = "three" })));
+        await auth.ResetPasswordAsync(new() { Code = ContentApi.Mails[^1].Split(' ')[^1], Password = "three", PasswordConfirmation = "three" });
+        await auth.SendEmailConfirmationAsync(new() { Email = email });
+        Assert.Equal(400, (await auth.EmailConfirmationAsync("wrong")).Error1?.Status);
+        await auth.EmailConfirmationAsync(ContentApi.Mails[^1].Split(' ')[^1]);
+        Assert.True((await auth.LocalAsync(new() { Identifier = email, Password = "three" })).User!.Confirmed);
+        Assert.Equal("This provider is disabled", (await auth.ConnectAsync("github")).Error1?.Message);
     }
 }
