@@ -79,11 +79,11 @@ public static class ContentApi
             if (id != null)
             {
                 if (!files.TryGetValue(id.Value, out var file)) return notFound;
-                if (form.Files.Count > 0) Describe(file, form.Files[0]);
+                if (form.Files.GetFile("files") is { } upload) Describe(file, upload);
                 return Json(new[] { Merge(file, JsonNode.Parse(form["fileInfo"].FirstOrDefault() ?? "{}") as JsonObject) });
             }
             var folder = $"{form["path"]}".Trim('/') is { Length: > 0 } path ? path + "/" : "";
-            var ids = form.Files.Select(upload => files.Add(Describe(new() { ["folder"] = folder }, upload), true)).ToList();
+            var ids = form.Files.GetFiles("files").Select(upload => files.Add(Describe(new() { ["folder"] = folder }, upload), true)).ToList();
             // "api::main-banner.main-banner" is "main-banners"
             var type = $"{form["ref"]}".Split("::")[^1].Split('.')[0] + "s";
             if (form["field"].FirstOrDefault() is { } field && content.TryGetValue(type, out var store) && int.TryParse(form["refId"], out var refId) && store.TryGetValue(refId, out var entry))
