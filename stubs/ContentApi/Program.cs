@@ -1,5 +1,5 @@
-// Stand-in for the content API server (Strapi-v4 style): an in-memory ASP.NET Core minimal API serving the routes
-// of CONTRACT.md under /api/. Sign-in providers are outside services, not rebuilt: they answer "This provider is
+// Stand-in for the content API server (Strapi-v4 style): an in-memory ASP.NET Core minimal API serving the client's
+// routes under /api/. Sign-in providers are outside services, not rebuilt: they answer "This provider is
 // disabled". Mail is not sent: it is printed to the console and kept in Mails.
 using System.Text.Json.Nodes;
 using static Microsoft.AspNetCore.Http.Results;
