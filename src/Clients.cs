@@ -13,7 +13,6 @@ public abstract class ClientBase : IRenveRixContentApiClient
 
     protected ClientBase(IOptions<RenveRixContentApiClientConfig> options, HttpClient httpClient) => _httpClient = httpClient;
 
-    // A non-2xx answer throws unless anyStatus.
     protected async Task<T> SendAsync<T>(HttpMethod method, string url, CancellationToken cancellationToken, object? body = null,
         IEnumerable<(string Key, object? Value)>? query = null, bool anyStatus = false)
     {
@@ -38,7 +37,6 @@ public abstract class ClientBase : IRenveRixContentApiClient
     };
 }
 
-// The code that main banners and partner offers share.
 public abstract class ContentClient<TList, TResponse>(IOptions<RenveRixContentApiClientConfig> options, HttpClient httpClient, string type)
     : ClientBase(options, httpClient)
 {

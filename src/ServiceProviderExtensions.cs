@@ -55,9 +55,12 @@ public static class ServiceProviderExtensions
                 if (options.HttpClientFactory != null)
                 {
                     var client = options.HttpClientFactory.Invoke(sp);
-                    // The factory's client always has its BaseAddress overwritten with
-                    // options.BaseAddress, so any address set inside the factory is lost.
-                    client.BaseAddress = options.BaseAddress;
+                    // The factory's client is given options.BaseAddress unless it has it already (a
+                    // used client refuses the change), so any address set inside the factory is lost.
+                    if (client.BaseAddress != options.BaseAddress)
+                    {
+                        client.BaseAddress = options.BaseAddress;
+                    }
                     
                     return ActivatorUtilities.CreateInstance(sp, implType, client);
                 }

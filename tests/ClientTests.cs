@@ -92,10 +92,11 @@ public class ClientTests
     {
         var http = new HttpClient();
         var services = new ServiceCollection().AddTemplateContentApiClient(new RenveRixContentApiClientOptions { BaseAddress = await StandIn(), HttpClientFactory = _ => http }).BuildServiceProvider();
-        var (auth, users) = (services.GetRequiredService<IUsersPermissions__AuthClient>(), services.GetRequiredService<IUsersPermissions_Users_and_RolesClient>());
+        var auth = services.GetRequiredService<IUsersPermissions__AuthClient>();
         const string email = "sam@x.org";
 
         await auth.RegisterAsync(new() { Username = "sam", Email = email, Password = "one" });
+        var users = services.GetRequiredService<IUsersPermissions_Users_and_RolesClient>();
         Assert.Equal(401, await Status(() => users.MeAsync()));
         http.DefaultRequestHeaders.Authorization = new("Bearer", (await auth.LocalAsync(new() { Identifier = "sam", Password = "one" })).Jwt);
         Assert.Equal(email, (await users.MeAsync()).Email);
