@@ -1,14 +1,7 @@
 using System.CodeDom.Compiler;
-using System.Collections.Concurrent;
-using System.ComponentModel.DataAnnotations;
-using System.Net.Http.Headers;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace Torvovex.RenveRix.Content.Client
 {
-    #pragma warning disable 8618
-
     [GeneratedCode("NSwag", "13.19.0.0 (NJsonSchema v10.9.0.0 (Newtonsoft.Json v13.0.0.0))")]
     public interface IMainBannerClient : IRenveRixContentApiClient
     {

@@ -192,13 +192,3 @@ namespace Torvovex.RenveRix.Content.Client
     }
 
 }
-
-#pragma warning restore  1591
-
-#pragma warning restore 1573
-
-#pragma warning restore  472
-
-#pragma warning restore  114
-
-#pragma warning restore  105
