@@ -1,5 +1,3 @@
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 
@@ -24,8 +22,7 @@ public static class ServiceProviderExtensions
         {
             builder.Add(new ServiceDescriptor(interfaceType, sp =>
             {
-                var instance = ActivatorUtilities.CreateInstance(sp, implType, client);
-                return instance!;
+                return ActivatorUtilities.CreateInstance(sp, implType, client);
             }, lifetime));
         }
 
