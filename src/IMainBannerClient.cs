@@ -6,7 +6,7 @@ namespace Torvovex.RenveRix.Content.Client
     public interface IMainBannerClient : IRenveRixContentApiClient
     {
         /// <param name="sort">Sort by attributes ascending (asc) or descending (desc)</param>
-        /// <param name="paginationwithCount">Retrieve entries without counting</param>
+        /// <param name="paginationwithCount">Check to return the total number of entries</param>
         /// <param name="paginationpage">Page number</param>
         /// <param name="paginationpageSize">Page size</param>
         /// <param name="paginationstart">Offset value (default: 0)</param>

@@ -165,7 +165,7 @@ namespace Torvovex.RenveRix.Content.Client
         /// <exception cref="ApiException">A server side error occurred.</exception>
         System.Threading.Tasks.Task<UsersPermissionsUserRegistration> CallbackAsync(string provider, System.Threading.CancellationToken cancellationToken = default);
 
-        /// <summary>Send rest password email</summary>
+        /// <summary>Send reset password email</summary>
         /// <returns>Default Response</returns>
         /// <exception cref="ApiException">A server side error occurred.</exception>
         System.Threading.Tasks.Task<Response> ForgotPasswordAsync(Body3 body, System.Threading.CancellationToken cancellationToken = default);
